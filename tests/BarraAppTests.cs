@@ -9,6 +9,8 @@ using static Banco;
 public class BarraAppTests
 {
     private const int Otra = 0x7001, Sonda = 0x7002;
+    // Los avisos llevan los valores de Windows, como los manda el shell.
+    private const int ABN_POSCHANGED = 1, ABN_FULLSCREENAPP = 2;
 
     public BarraAppTests() { Limpiar(); }
 
@@ -71,14 +73,14 @@ public class BarraAppTests
         {
             Arrancar(c =>
             {
-                Avisar(c, BarraApp.ABN_FULLSCREENAPP, 1);
+                Avisar(c, ABN_FULLSCREENAPP, 1);
                 Assert.False(c.TopMost);
-                Avisar(c, BarraApp.ABN_FULLSCREENAPP, 0);
+                Avisar(c, ABN_FULLSCREENAPP, 0);
                 Assert.True(c.TopMost);
                 Assert.Equal(25, c.Top);
                 // La otra barra se va: el aviso devuelve la cinta al borde.
                 Pedir(Otra, BarraApp.ABM_REMOVE, 0, 0, 0);
-                Avisar(c, BarraApp.ABN_POSCHANGED, 0);
+                Avisar(c, ABN_POSCHANGED, 0);
                 Assert.Equal(0, c.Top);
             });
         }
