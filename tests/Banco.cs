@@ -96,15 +96,24 @@ internal static class Banco
         respuestas.Add(new KeyValuePair<Func<Form, bool>, Action<Form>>(f, respuesta));
     }
 
+    /// <summary>Answers the next settings dialog: cambios, then Save or Cancel.</summary>
+    public static void Ajustar(Action<VentanaAjustes> cambios, bool guardar)
+    {
+        Responder(v => v is VentanaAjustes, v =>
+        {
+            cambios((VentanaAjustes)v);
+            (guardar ? v.AcceptButton : v.CancelButton).PerformClick();
+        });
+    }
+
     public static void Responder(DialogResult r)
     {
         Responder(v => v.GetType().DeclaringType == typeof(MessageBox), v => v.DialogResult = r);
     }
 
-    /// <summary>Lets the loop run what was posted to it.</summary>
-    public static void Esperar()
+    public static int AltoPx(Cinta c, int alto)
     {
-        for (int i = 0; i < 10; i++) { Application.DoEvents(); Thread.Sleep(20); }
+        using (System.Drawing.Graphics g = c.CreateGraphics()) return (int)Math.Round(alto * g.DpiY / 96.0);
     }
 
     public static T Campo<T>(object o, string nombre)

@@ -35,7 +35,7 @@ public class BarraAppTests
             {
                 cinta = c;
                 int h = c.Height;
-                using (Graphics g = c.CreateGraphics()) Assert.Equal((int)Math.Round(40 * g.DpiY / 96.0), h);
+                Assert.Equal(AltoPx(c, 40), h);
                 Assert.Equal(new Rectangle(0, 25, Screen.PrimaryScreen.Bounds.Width, h), c.Bounds);
                 Assert.Equal(25 + h, LibreArriba());
                 Elegir(c, "Ocultar / mostrar", "Hide / show");

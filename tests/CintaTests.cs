@@ -13,29 +13,13 @@ public class CintaTests
 {
     public CintaTests() { Limpiar(); }
 
-    private static int AltoPx(Cinta c, int alto)
-    {
-        using (Graphics g = c.CreateGraphics()) return (int)Math.Round(alto * g.DpiY / 96.0);
-    }
-
-    private static void Ajustar(Action<VentanaAjustes> cambios, bool guardar)
-    {
-        Responder(v => v is VentanaAjustes, v =>
-        {
-            VentanaAjustes va = (VentanaAjustes)v;
-            cambios(va);
-            (guardar ? va.AcceptButton : va.CancelButton).PerformClick();
-        });
-    }
-
     [Fact]
     public void Arranque_muestra_la_pagina_en_el_borde_y_con_ajustes_el_dialogo()
     {
         bool dialogo = false;
-        Responder(v => v is VentanaAjustes, v => { dialogo = true; ((VentanaAjustes)v).CancelButton.PerformClick(); });
+        Ajustar(v => dialogo = true, false);
         Arrancar(c =>
         {
-            Esperar();
             Rectangle area = Screen.PrimaryScreen.Bounds;
             Assert.Equal(new Rectangle(area.Left, area.Top, area.Width, AltoPx(c, 40)), c.Bounds);
             Assert.True(c.TopMost);
@@ -109,7 +93,8 @@ public class CintaTests
         {
             typeof(Control).GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(Campo<WebView2>(c, "web"), new object[] { new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0) });
-            Esperar();
+            // El menú se abre con BeginInvoke.
+            for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
             ContextMenuStrip menu = Campo<ContextMenuStrip>(c, "menu");
             Assert.True(menu.Visible);
             menu.Close();
@@ -142,14 +127,9 @@ public class CintaTests
     public void Sin_WebView2_ofrece_la_descarga_y_cierra()
     {
         Environment.SetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER", Path.Combine(Path.GetTempPath(), "no-hay-webview2"));
-        Cinta cinta = null;
-        Responder(v => v.GetType().DeclaringType == typeof(MessageBox), v =>
-        {
-            cinta = Application.OpenForms.OfType<Cinta>().Single(x => x.Visible);
-            v.DialogResult = DialogResult.No;
-        });
-        try { Arrancar(c => { }); }
+        Responder(DialogResult.No);
+        // Los pasos sólo se dan sobre una cinta que sigue abierta.
+        try { Arrancar(c => Assert.True(false, "La cinta sigue abierta")); }
         finally { Environment.SetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER", null); }
-        Assert.True(cinta.IsDisposed);
     }
 }
