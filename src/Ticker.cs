@@ -480,8 +480,8 @@ namespace DecisionDeskTicker
 
             // Right-to-left flow puts Cancel at the far right with Save to its left.
             fila = new FlowLayoutPanel() { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Margin = new Padding(0, 14, 0, 0), Width = 420 };
-            Button aceptar = new Button() { Text = Txt.T("Guardar", "Save"), DialogResult = System.Windows.Forms.DialogResult.OK, AutoSize = true };
-            Button cancelar = new Button() { Text = Txt.T("Cancelar", "Cancel"), DialogResult = System.Windows.Forms.DialogResult.Cancel, AutoSize = true };
+            Button aceptar = new Button() { Text = Txt.T("Guardar", "Save"), DialogResult = DialogResult.OK, AutoSize = true };
+            Button cancelar = new Button() { Text = Txt.T("Cancelar", "Cancel"), DialogResult = DialogResult.Cancel, AutoSize = true };
             fila.Controls.Add(cancelar);
             fila.Controls.Add(aceptar);
             col.Controls.Add(fila);
